@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Norrelix.Serialize;
+using Norrelix.Threading;
+
+namespace Norrelix.Log.Producer.Common
+{
+    public class FileWriter
+    {
+        readonly bool _isInitializing;
+
+        readonly AutoResetEvent _autoEvent = new AutoResetEvent(true);
+        readonly string _logFileName;
+        readonly int _maxLogEntries;
+        private readonly int _storeItEveryNElement;
+        readonly object _writeLock = new object();
+
+        public FileWriter(string logFileName, int maxLogEntries, int storeItEveryNElement = 100)
+        {
+            _isInitializing = true;
+            _logFileName = logFileName;
+            _maxLogEntries = maxLogEntries;
+            _storeItEveryNElement = storeItEveryNElement;
+            var xml = "";
+            if (File.Exists(_logFileName))
+                xml = File.ReadAllText(_logFileName);
+            Data = NorrelixDeserialize.FromXml<List<LogData>>(xml);
+            if (Data == null)
+                Data = new List<LogData>();
+            _autoEvent.Set();
+            _isInitializing = false;
+            _deayedWriter= new Task(()=>
+            {
+                while (true)
+                {
+                    Thread.Sleep(5000);
+                    if(_deayedWriter.IsCanceled)
+                        return;
+                    lock (_writeLock)
+                    {
+                        Save();
+                    }
+                }
+            } );
+            _deayedWriter.Start();
+        }
+
+        private bool _needWrite;
+
+        public void Stop()
+        {
+            try
+            {
+                _deayedWriter.Dispose();
+            }
+            catch
+            {
+            }
+        }
+
+        private Task _deayedWriter;
+
+        private int _counter;
+        public List<LogData> Data { get; set; }
+
+        public LogData[] GetLogEntries(DateTime startTime, DateTime? endTime)
+        {
+            if (endTime.HasValue)
+                return
+                    Data
+                        .Where(d => d.TimeStamp >= startTime && d.TimeStamp <= endTime)
+                        .ToArray();
+            return
+                Data
+                    .Where(d => d.TimeStamp >= startTime)
+                    .ToArray();
+        }
+
+       
+
+        public void Write(LogData data)
+        {
+            if (_isInitializing)
+                // wait for cleanup up
+                _autoEvent.WaitOne();
+
+
+            _counter++;
+            _needWrite = true;
+            while (Data.Count >= _maxLogEntries)
+            {
+                Data.Remove(Data.Last());
+            }
+            Data.Insert(0, data);
+            lock (_writeLock)
+            {
+                if (_counter >= _storeItEveryNElement)
+                    Save();
+            }
+        }
+
+        public void Save()
+        {
+            if (!_needWrite)
+                return;
+            _needWrite = false;
+            var xml = Data.ToXml();
+            if (File.Exists(_logFileName))
+                File.Delete(_logFileName);
+            try
+            {
+                File.WriteAllText(_logFileName, xml);
+            }
+            catch
+            {
+                // ignored
+            }
+            _counter = 0;
+        }
+    }
+}

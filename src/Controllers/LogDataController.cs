@@ -1,0 +1,24 @@
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using Norrelix.Log.Producer.Common;
+using Norrelix.Log.Producer.WcfHost;
+using Norrelix.Serialize;
+
+namespace Norrelix.Log.Producer.Controllers
+{
+    public class LogDataController : ApiController 
+    {
+        public void Get(string data, string source)
+        {
+            var xx = NorrelixDeserialize.FromJson<Common.LogData>(data);
+
+            Logging.Log.LogMessage(xx.Type, xx.Message, xx.InternalMessage, xx.InternalDataLink, source, xx.InternalMessage);
+        }
+
+        public void Post(LogData data)
+        {
+            System.Diagnostics.Debugger.Break();
+        }
+    }
+}

@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using Norrelix.Log.Producer.Common;
+using Norrelix.Log.Producer.WcfHost;
+using LogData = Norrelix.Log.Producer.Common.LogData;
+using LogEntryType = Norrelix.Log.Producer.Common.LogEntryType;
+
+namespace Norrelix.Log.Producer.WcfHost
+{
+    /// <summary>
+    /// Contractklasse für den WCFTcpMessageService
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.Single)]
+    public class WcfCoreService : IWcfCoreService
+    {
+        public LogProducerCore Log => (LogProducerCore)Logging.Log;
+
+        private readonly System.Threading.CancellationTokenSource _cts = new System.Threading.CancellationTokenSource();
+
+        /// <summary>
+        /// initialisierung des service
+        /// </summary>
+        public WcfCoreService()
+        {
+
+            Task.Factory.StartNew(() =>
+            {
+                while (!_cts.IsCancellationRequested)
+                {
+                    var clientsToRemove = new List<WcfExClientData>();
+
+
+                    System.Threading.Thread.Sleep(5000);
+
+                    foreach (var v in CallbackList)
+                    {
+                        var isAlive = false;
+                        try
+                        {
+                            isAlive = v.Value.ClientAlive();
+                        }
+                        catch
+                        {
+                            //unavailable error
+                        }
+
+                        if (!isAlive)
+                        {
+                            clientsToRemove.Add(v.Key);
+                        }
+                    }
+
+                    foreach (var c in clientsToRemove)
+                    {
+                        CallbackList.Remove(c);
+                    }
+                }
+            });
+        }
+
+
+        public static Dictionary<WcfExClientData, IWcfMessageServiceCallback> CallbackList = new Dictionary<WcfExClientData, IWcfMessageServiceCallback>();
+
+
+
+        ///<inheritdoc />
+        public bool ConnectToWcfService(WcfExClientData client)
+        {
+            var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
+
+            if (!CallbackList.Any(e => e.Key.SessionGuid == client.SessionGuid))
+                CallbackList.Add(client, registeredUser);
+
+            return true;
+        }
+
+       
+        ///<inheritdoc />
+        public bool CheckWcfServiceStatus()
+        {
+            var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
+            return CallbackList.ContainsValue(registeredUser);
+        }
+
+        ///<inheritdoc />
+        public bool DisconnectFromWcfService()
+        {
+            var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
+            if (!CallbackList.ContainsValue(registeredUser))
+                return false;
+            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            CallbackList.Remove(client);
+            return true;
+        }
+
+
+        public static event EventHandler<RequestHistoricalDataEventArgs> RequestHistoricalDataEvent;
+        protected virtual void OnRequestHistoricalDataEvent(RequestHistoricalDataEventArgs eventData)
+        {
+            RequestHistoricalDataEvent?.Invoke(this, eventData);
+        }
+
+        ///<inheritdoc />
+        public void RequestHistoricalData(DateTime fromDateTime, DateTime? toDateTime)
+        {
+
+
+            var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
+            if (!CallbackList.ContainsValue(registeredUser))
+                return;
+            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            OnRequestHistoricalDataEvent(new RequestHistoricalDataEventArgs()
+            {
+                ClientId=client.SessionGuid,
+                StartDateTime = fromDateTime,
+                EndDateTime = toDateTime
+            });
+        }
+
+        ///<inheritdoc />
+        public void RequestHistoricalDataMinutes(int minutesFromNow)
+        {
+
+            var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
+            if (!CallbackList.ContainsValue(registeredUser))
+                return;
+            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            OnRequestHistoricalDataEvent(new RequestHistoricalDataEventArgs()
+            {
+                ClientId = client.SessionGuid,
+                MinutesFromNow = minutesFromNow
+            });
+        }
+
+        public static void SendLogDataToAll(LogData data)
+        {
+            if (CallbackList != null)
+            {
+                foreach (var callback in CallbackList.Where(k => k.Key.Type == ClientType.LogClient).ToList())
+                {
+                    try
+                    {
+                        callback.Value.SendLogData(data);
+                    }
+                    catch
+                    {
+                        CallbackList.Remove(callback.Key);
+                    }
+                }
+            }
+        }
+
+        
+
+        readonly static object SendHistoricalLock = new object();
+        public static void HistoricalData(string key, LogData[] data)
+        {
+            lock (SendHistoricalLock)
+            {
+                if (CallbackList != null)
+                {
+                    try
+                    {
+                        CallbackList.FirstOrDefault(k => k.Key.SessionGuid == key).Value.SendHistoricalData(data);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+
+        ///<inheritdoc />
+        public bool IsCurrentLogTimeUtc()
+        {
+            return Log.UseUtcTime;
+        }
+
+        ///<inheritdoc />
+        public void ChangeTime(bool useUtc)
+        {
+            Log.UseUtcTime = useUtc;
+        }
+
+        ///<inheritdoc />
+        public void ChangeLogLevel(LogEntryType level)
+        {
+            Log.MinLogLevel = level;
+        }
+
+        ///<inheritdoc />
+        public LogEntryType GetCurrentLogLevel()
+        {
+            return Log.MinLogLevel;
+        }
+
+        ///<inheritdoc />
+        public void ChangeDebugOutput(bool enableDebugWriteLine)
+        {
+            Log.AlsoDebugWriteLine = enableDebugWriteLine;
+        }
+
+        ///<inheritdoc />
+        public bool IsDebugWriteLineEnabled()
+        {
+            return Log.AlsoDebugWriteLine;
+        }
+    }
+
+    [System.Runtime.Serialization.DataContract]
+    public class WcfExClientData
+    {
+        [System.Runtime.Serialization.DataMember]
+        public ClientType Type { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int InternalId { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public string HostName { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public string SessionGuid { get; set; }
+        public override string ToString()
+        {
+            var basicData = Type + " - " + HostName;
+            if (Type == ClientType.LogClient)
+                basicData += "/" + InternalId;
+            return basicData;
+        }
+    }
+
+    public enum ClientType
+    {
+        LogClient,
+        WebOrCloud,
+        HostedService
+    }
+}
