@@ -94,7 +94,13 @@ namespace Norrelix.Log.Producer
         public override void Close()
         {
             base.Close();
-            _deayedWriter.Dispose();
+            try
+            {
+                _deayedWriter.Dispose();
+            }
+            catch
+            {
+            }
 
             lock (_writeLock)
             {

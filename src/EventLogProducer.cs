@@ -75,7 +75,7 @@ namespace Norrelix.Log.Producer
             {
                 TimeStamp = entry.TimeGenerated,
                 Message = entry.Message,
-                Type = entry.EntryType,
+                Type = (LogEntryType)entry.EntryType,
             };
             return data;
         }
@@ -83,7 +83,7 @@ namespace Norrelix.Log.Producer
         internal override void WriteLog(LogData data)
         {
             if (_logCanWrite)
-                EventLog.WriteEntry(_sourceName, data.Message, data.Type);
+                EventLog.WriteEntry(_sourceName, data.Message, (EventLogEntryType)data.Type);
         }
     }
 }

@@ -26,6 +26,7 @@ namespace Norrelix.Log.Producer
         private bool _isDisposing;
         private bool _running = true;
         private WcfHostCore _wcfHost;
+        private readonly Task _writer;
 
         protected LogProducerCore(LogEntryType minLogLevel = LogEntryType.Log, bool useUtcTime = true, bool alsoDebugWriteLine = false, string logSource = "", bool enableWcfLoggingHost = true, System.Net.IPEndPoint wcfEndPoint = null, string restEndPoint = "")
             : base(minLogLevel, useUtcTime, alsoDebugWriteLine, logSource)
@@ -45,9 +46,9 @@ namespace Norrelix.Log.Producer
                 });
             }
 
-            Task.Factory.StartNew(() =>
+            _writer = Task.Factory.StartNew(() =>
             {
-                while (_running)
+                do
                 {
                     _autoEvent.WaitOne();
                     while (_queue.Count > 0)
@@ -59,7 +60,7 @@ namespace Norrelix.Log.Producer
                         }
                     }
                     _autoEvent.Reset();
-                }
+                } while (_running);
             });
 
             if (_enableWcfLoggingHost)
@@ -105,6 +106,7 @@ namespace Norrelix.Log.Producer
             _isDisposing = true;
             _running = false;
             _autoEvent.Set();
+            Task.WaitAny(_writer);
             _wcfAutoResetEvent.Set();
             _wcfHost?.Stop();
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Norrelix.Serialize;
-using Norrelix.Threading;
 
 namespace Norrelix.Log.Producer.Common
 {
@@ -105,21 +104,24 @@ namespace Norrelix.Log.Producer.Common
 
         public void Save()
         {
-            if (!_needWrite)
-                return;
-            _needWrite = false;
-            var xml = Data.ToXml();
-            if (File.Exists(_logFileName))
-                File.Delete(_logFileName);
-            try
+            lock (_writeLock)
             {
-                File.WriteAllText(_logFileName, xml);
+                if (!_needWrite)
+                    return;
+                _needWrite = false;
+                var xml = Data.ToXml();
+                if (File.Exists(_logFileName))
+                    File.Delete(_logFileName);
+                try
+                {
+                    File.WriteAllText(_logFileName, xml);
+                }
+                catch
+                {
+                    // ignored
+                }
+                _counter = 0;
             }
-            catch
-            {
-                // ignored
-            }
-            _counter = 0;
         }
     }
 }

@@ -13,12 +13,12 @@ namespace Norrelix.Log.Producer.Controllers
         {
             var xx = NorrelixDeserialize.FromJson<Common.LogData>(data);
 
-            Logging.Log.LogMessage(xx.Type, xx.Message, xx.InternalMessage, xx.InternalDataLink, source, xx.InternalMessage);
+            Logging.Log.LogMessage(xx.Type, xx.Message, xx.InternalMessage, xx.InternalDataLink, source, xx.Payload);
         }
 
         public void Post(LogData data)
         {
-            System.Diagnostics.Debugger.Break();
+            Logging.Log.LogMessage(data.Type, data.Message, data.InternalMessage, data.InternalDataLink, data.LogSource, data.Payload);
         }
     }
 }
