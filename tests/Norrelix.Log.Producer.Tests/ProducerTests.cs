@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Norrelix.Log.Producer.Common;
+using Xunit;
+
+namespace Norrelix.Log.Producer.Tests
+{
+    public class ProducerTests
+    {
+        internal static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+
+        [Fact]
+        public void XmlProducerKeepsTheNewestEntriesAndReadsThemBack()
+        {
+            var file = TempFile();
+            var start = DateTime.UtcNow;
+            var log = new XmlLogProducer(file, maxLogEntries: 3, minLogLevel: LogEntryType.Warning, enableWcfLogging: false);
+            foreach (var message in new[] { "one", "two", "three", "four" })
+                log.LogMessage(LogEntryType.Warning, message, "");
+            Assert.Null(log.LogMessage(LogEntryType.Log, "below the level", ""));
+            log.Close();
+            var written = DateTime.UtcNow;
+
+            var again = new XmlLogProducer(file, enableWcfLogging: false);
+            Assert.Equal(new[] { "four", "three", "two" }, again.ReadHistoricalLogData(start, null).Select(d => d.Message));
+            Assert.Equal(3, again.ReadHistoricalLogData(start, written).Length);
+            Assert.Empty(again.ReadHistoricalLogData(start.AddMinutes(-5), start));
+            again.Close();
+        }
+
+        [Fact]
+        public void DbProducerHandsEntriesAtOrAboveItsLevelToTheInsertFunction()
+        {
+            var inserted = new ConcurrentQueue<LogData>();
+            var log = new DbLogProducer(inserted.Enqueue, LogEntryType.Warning, enableWcfLogging: false);
+            log.LogMessage(LogEntryType.Log, "below the level", "");
+            log.LogMessage(LogEntryType.Error, "failed", "inner", 42, "db", "{\"id\":1}");
+            log.Close();
+
+            var data = Assert.Single(inserted);
+            Assert.Equal(LogEntryType.Error, data.Type);
+            Assert.Equal("failed", data.Message);
+            Assert.Equal("inner", data.InternalMessage);
+            Assert.Equal(42, data.InternalDataLink);
+            Assert.Equal("db", data.LogSource);
+            Assert.Equal("{\"id\":1}", data.Payload);
+        }
+
+        [Fact]
+        public void ExamplePrintsEachLineInColorAndKeepsItInItsFile()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Example.exe");
+            var start = new ProcessStartInfo("script", $"-qec \"stty cols 120; mono '{example}'\" /dev/null")
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            string output;
+            using (var process = Process.Start(start))
+            {
+                process.StandardInput.Write("hello one\nhello two\n");
+                process.StandardInput.Close();
+                output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+            }
+
+            foreach (var message in new[] { "hello one", "hello two" })
+            {
+                var line = output.Split('\n').Single(l => l.Contains(message + " "));
+                Assert.Contains("\u001b[44m\u001b[37m", line);
+                var text = Regex.Replace(line, @"\u001b(\[[0-9;?]*[A-Za-z]|[=>])", "").TrimEnd('\r');
+                Assert.Matches(@"^\S+ \S+ " + message + " +$", text);
+                Assert.Equal(119, text.Length);
+            }
+
+            var history = new ConsoleLogProducerConsumer(Path.Combine(dir, "example-log.xml"), enableWcfLogging: false);
+            Assert.Equal(new[] { "hello two", "hello one" }, history.ReadHistoricalLogData(DateTime.MinValue, null).Select(d => d.Message));
+            history.Close();
+        }
+    }
+}
