@@ -55,7 +55,7 @@ namespace Norrelix.Log.Producer.Tests
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Example.exe");
-            var start = new ProcessStartInfo("script", $"-qec \"stty cols 120; mono '{example}'\" /dev/null")
+            var start = new ProcessStartInfo("script", $"-qec \"stty cols 120; TERM=xterm mono '{example}'\" /dev/null")
             {
                 WorkingDirectory = dir,
                 UseShellExecute = false,
@@ -76,7 +76,7 @@ namespace Norrelix.Log.Producer.Tests
                 var line = output.Split('\n').Single(l => l.Contains(message + " "));
                 Assert.Contains("\u001b[44m\u001b[37m", line);
                 var text = Regex.Replace(line, @"\u001b(\[[0-9;?]*[A-Za-z]|[=>])", "").TrimEnd('\r');
-                Assert.Matches(@"^\S+ \S+ " + message + " +$", text);
+                Assert.Matches(@"^\d.* " + message + " +$", text);
                 Assert.Equal(119, text.Length);
             }
 

@@ -57,6 +57,14 @@ namespace Norrelix.Log.Producer.Tests
             log.LogMessage(LogEntryType.Warning, "live", "");
             Assert.Equal("live", Next(viewer.Live).Message);
 
+            var requester = new HistoryRequester();
+            Poll.Until(() => log.ReadHistoricalLogData(start, null).Length == 1);
+            requester.Request(new RequestHistoricalDataEventArgs { ClientId = client.SessionGuid, StartDateTime = start });
+            Assert.Equal("live", Assert.Single(Next(viewer.History)).Message);
+            requester.Request(new RequestHistoricalDataEventArgs { ClientId = client.SessionGuid });
+            Assert.Empty(Next(viewer.History));
+            Assert.Equal("Illigal historical data request.", Next(viewer.Live).Message);
+
             service.ChangeLogLevel(LogEntryType.Error);
             Assert.Equal(LogEntryType.Error, service.GetCurrentLogLevel());
             log.LogMessage(LogEntryType.Warning, "below the new level", "");
@@ -67,13 +75,6 @@ namespace Norrelix.Log.Producer.Tests
             Assert.False(service.IsCurrentLogTimeUtc());
             service.ChangeDebugOutput(false);
             Assert.False(service.IsDebugWriteLineEnabled());
-
-            var requester = new HistoryRequester();
-            Poll.Until(() => log.ReadHistoricalLogData(start, null).Length == 2);
-            requester.Request(new RequestHistoricalDataEventArgs { ClientId = client.SessionGuid, StartDateTime = start });
-            Assert.Equal(new[] { "error", "live" }, Next(viewer.History).Select(d => d.Message));
-            requester.Request(new RequestHistoricalDataEventArgs { ClientId = client.SessionGuid });
-            Assert.Empty(Next(viewer.History));
 
             factory.Abort();
             log.Close();
