@@ -33,6 +33,30 @@ namespace Norrelix.Log.Producer.Tests
         }
 
         [Fact]
+        public void XmlProducerWritesItsFileEveryHundredEntriesAndEveryFiveSeconds()
+        {
+            var file = TempFile();
+            Func<string, bool> written = message =>
+            {
+                try
+                {
+                    return File.ReadAllText(file).Contains(message);
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            };
+            var log = new XmlLogProducer(file, enableWcfLogging: false);
+            for (var i = 1; i <= 100; i++)
+                log.LogMessage(LogEntryType.Log, "entry " + i, "");
+            Poll.Until(() => written("entry 100"), 3);
+            log.LogMessage(LogEntryType.Log, "one more", "");
+            Poll.Until(() => written("one more"), 8);
+            log.Close();
+        }
+
+        [Fact]
         public void DbProducerHandsEntriesAtOrAboveItsLevelToTheInsertFunction()
         {
             var inserted = new ConcurrentQueue<LogData>();
