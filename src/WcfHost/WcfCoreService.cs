@@ -35,7 +35,11 @@ namespace Norrelix.Log.Producer.WcfHost
 
                     System.Threading.Thread.Sleep(5000);
 
-                    foreach (var v in CallbackList)
+                    KeyValuePair<WcfExClientData, IWcfMessageServiceCallback>[] clients;
+                    lock (CallbackListLock)
+                        clients = CallbackList.ToArray();
+
+                    foreach (var v in clients)
                     {
                         var isAlive = false;
                         try
@@ -53,9 +57,12 @@ namespace Norrelix.Log.Producer.WcfHost
                         }
                     }
 
-                    foreach (var c in clientsToRemove)
+                    lock (CallbackListLock)
                     {
-                        CallbackList.Remove(c);
+                        foreach (var c in clientsToRemove)
+                        {
+                            CallbackList.Remove(c);
+                        }
                     }
                 }
             });
@@ -63,6 +70,7 @@ namespace Norrelix.Log.Producer.WcfHost
 
 
         public static Dictionary<WcfExClientData, IWcfMessageServiceCallback> CallbackList = new Dictionary<WcfExClientData, IWcfMessageServiceCallback>();
+        readonly static object CallbackListLock = new object();
 
 
 
@@ -71,8 +79,11 @@ namespace Norrelix.Log.Producer.WcfHost
         {
             var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
 
-            if (!CallbackList.Any(e => e.Key.SessionGuid == client.SessionGuid))
-                CallbackList.Add(client, registeredUser);
+            lock (CallbackListLock)
+            {
+                if (!CallbackList.Any(e => e.Key.SessionGuid == client.SessionGuid))
+                    CallbackList.Add(client, registeredUser);
+            }
 
             return true;
         }
@@ -82,18 +93,22 @@ namespace Norrelix.Log.Producer.WcfHost
         public bool CheckWcfServiceStatus()
         {
             var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
-            return CallbackList.ContainsValue(registeredUser);
+            lock (CallbackListLock)
+                return CallbackList.ContainsValue(registeredUser);
         }
 
         ///<inheritdoc />
         public bool DisconnectFromWcfService()
         {
             var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
-            if (!CallbackList.ContainsValue(registeredUser))
-                return false;
-            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
-            CallbackList.Remove(client);
-            return true;
+            lock (CallbackListLock)
+            {
+                if (!CallbackList.ContainsValue(registeredUser))
+                    return false;
+                var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+                CallbackList.Remove(client);
+                return true;
+            }
         }
 
 
@@ -109,9 +124,13 @@ namespace Norrelix.Log.Producer.WcfHost
 
 
             var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
-            if (!CallbackList.ContainsValue(registeredUser))
-                return;
-            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            WcfExClientData client;
+            lock (CallbackListLock)
+            {
+                if (!CallbackList.ContainsValue(registeredUser))
+                    return;
+                client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            }
             OnRequestHistoricalDataEvent(new RequestHistoricalDataEventArgs()
             {
                 ClientId=client.SessionGuid,
@@ -125,9 +144,13 @@ namespace Norrelix.Log.Producer.WcfHost
         {
 
             var registeredUser = OperationContext.Current.GetCallbackChannel<IWcfMessageServiceCallback>();
-            if (!CallbackList.ContainsValue(registeredUser))
-                return;
-            var client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            WcfExClientData client;
+            lock (CallbackListLock)
+            {
+                if (!CallbackList.ContainsValue(registeredUser))
+                    return;
+                client = CallbackList.FirstOrDefault(e => e.Value == registeredUser).Key;
+            }
             OnRequestHistoricalDataEvent(new RequestHistoricalDataEventArgs()
             {
                 ClientId = client.SessionGuid,
@@ -139,7 +162,10 @@ namespace Norrelix.Log.Producer.WcfHost
         {
             if (CallbackList != null)
             {
-                foreach (var callback in CallbackList.Where(k => k.Key.Type == ClientType.LogClient).ToList())
+                List<KeyValuePair<WcfExClientData, IWcfMessageServiceCallback>> clients;
+                lock (CallbackListLock)
+                    clients = CallbackList.Where(k => k.Key.Type == ClientType.LogClient).ToList();
+                foreach (var callback in clients)
                 {
                     try
                     {
@@ -147,7 +173,8 @@ namespace Norrelix.Log.Producer.WcfHost
                     }
                     catch
                     {
-                        CallbackList.Remove(callback.Key);
+                        lock (CallbackListLock)
+                            CallbackList.Remove(callback.Key);
                     }
                 }
             }
@@ -164,7 +191,10 @@ namespace Norrelix.Log.Producer.WcfHost
                 {
                     try
                     {
-                        CallbackList.FirstOrDefault(k => k.Key.SessionGuid == key).Value.SendHistoricalData(data);
+                        IWcfMessageServiceCallback callback;
+                        lock (CallbackListLock)
+                            callback = CallbackList.FirstOrDefault(k => k.Key.SessionGuid == key).Value;
+                        callback.SendHistoricalData(data);
                     }
                     catch
                     {
