@@ -56,10 +56,16 @@ namespace Norrelix.Log.Producer
                         lock (_lock)
                         {
                             var data = _queue.Dequeue();
-                            WriteLog(data);
+                            try
+                            {
+                                WriteLog(data);
+                            }
+                            catch
+                            {
+                                // a failed entry doesn't stop the writer
+                            }
                         }
                     }
-                    _autoEvent.Reset();
                 } while (_running);
             });
 
@@ -86,7 +92,6 @@ namespace Norrelix.Log.Producer
                                     WcfCoreService.SendLogDataToAll(data);
                                 }
                             }
-                            _wcfAutoResetEvent.Reset();
                         }
                     }
                 });
@@ -108,6 +113,7 @@ namespace Norrelix.Log.Producer
             _autoEvent.Set();
             Task.WaitAny(_writer);
             _wcfAutoResetEvent.Set();
+            WcfCoreService.RequestHistoricalDataEvent -= WcfCoreService_RequestHistoricalDataEvent;
             _wcfHost?.Stop();
         }
 

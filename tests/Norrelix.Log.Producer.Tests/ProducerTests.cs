@@ -60,8 +60,9 @@ namespace Norrelix.Log.Producer.Tests
         public void DbProducerHandsEntriesAtOrAboveItsLevelToTheInsertFunction()
         {
             var inserted = new ConcurrentQueue<LogData>();
-            var log = new DbLogProducer(inserted.Enqueue, LogEntryType.Warning, enableWcfLogging: false);
+            var log = new DbLogProducer(d => { if (d.Message == "database down") throw new InvalidOperationException(); inserted.Enqueue(d); }, LogEntryType.Warning, enableWcfLogging: false);
             log.LogMessage(LogEntryType.Log, "below the level", "");
+            log.LogMessage(LogEntryType.Error, "database down", "");
             log.LogMessage(LogEntryType.Error, "failed", "inner", 42, "db", "{\"id\":1}");
             log.Close();
 
