@@ -15,6 +15,7 @@ namespace Norrelix.Log.Producer
         private readonly CloudTable _cloudTable;
         private readonly Task _deayedWriter;
         private readonly object _writeLock = new object();
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
 
         public CloudLogProducer(string storeageConnectionString, string tableName, string logSource, System.Net.IPEndPoint wcfEndPoint = null, bool enableWcfLoggingHost = true, LogEntryType minLogLevel = LogEntryType.Log, bool useUtcTime = true, bool alsoDebugWriteLine = true, string restEndPoint = "")
              : base(minLogLevel, useUtcTime, alsoDebugWriteLine, logSource, enableWcfLoggingHost, wcfEndPoint, restEndPoint)
@@ -31,14 +32,21 @@ namespace Norrelix.Log.Producer
                 while (true)
                 {
                     Thread.Sleep(10000);
-                    if (_deayedWriter.IsCanceled)
+                    if (_cts.IsCancellationRequested)
                         return;
 
                     lock (_writeLock)
                     {
                         if (_batchOperation.Count > 0)
                         {
-                            _cloudTable.ExecuteBatch(_batchOperation);
+                            try
+                            {
+                                _cloudTable.ExecuteBatch(_batchOperation);
+                            }
+                            catch
+                            {
+                                // the failed batch is dropped below, so later batches still go
+                            }
                             _batchOperation.Clear();
                         }
                     }
@@ -82,11 +90,29 @@ namespace Norrelix.Log.Producer
             var logData = new LogDataTableEntity(data);
             lock (_writeLock)
             {
+                // a batch holds one partition key, the entry's source
+                if (_batchOperation.Count > 0 && _batchOperation[0].Entity.PartitionKey != logData.PartitionKey)
+                {
+                    try
+                    {
+                        _cloudTable.ExecuteBatch(_batchOperation);
+                    }
+                    finally
+                    {
+                        _batchOperation.Clear();
+                    }
+                }
                 _batchOperation.Insert(logData);
                 if (_batchOperation.Count >= Insertafter)
                 {
-                    _cloudTable.ExecuteBatch(_batchOperation);
-                    _batchOperation.Clear();
+                    try
+                    {
+                        _cloudTable.ExecuteBatch(_batchOperation);
+                    }
+                    finally
+                    {
+                        _batchOperation.Clear();
+                    }
                 }
             }
         }
@@ -94,13 +120,7 @@ namespace Norrelix.Log.Producer
         public override void Close()
         {
             base.Close();
-            try
-            {
-                _deayedWriter.Dispose();
-            }
-            catch
-            {
-            }
+            _cts.Cancel();
 
             lock (_writeLock)
             {

@@ -16,12 +16,14 @@ namespace Norrelix.Log.Producer.Tests
             var start = DateTime.UtcNow.AddSeconds(-5);
             var log = new CloudLogProducer(storage, table, "tests", enableWcfLoggingHost: false);
             log.LogMessage(LogEntryType.Warning, "warned", "inner", 7, "", "{\"id\":7}");
+            log.LogMessage(LogEntryType.Log, "posted", "", null, "web", null);
             log.LogMessage(LogEntryType.Error, "failed", "");
             log.Close();
 
             var again = new CloudLogProducer(storage, table, "tests", enableWcfLoggingHost: false);
             var history = again.ReadHistoricalLogData(start, null);
-            Assert.Equal(2, history.Length);
+            Assert.Equal(3, history.Length);
+            Assert.Equal("web", history.Single(d => d.Message == "posted").LogSource);
             var warned = history.Single(d => d.Message == "warned");
             Assert.Equal(LogEntryType.Warning, warned.Type);
             Assert.Equal("{\"id\":7}", warned.Payload);
