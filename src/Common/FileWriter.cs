@@ -17,6 +17,7 @@ namespace Norrelix.Log.Producer.Common
         readonly int _maxLogEntries;
         private readonly int _storeItEveryNElement;
         readonly object _writeLock = new object();
+        readonly CancellationTokenSource _cts = new CancellationTokenSource();
 
         public FileWriter(string logFileName, int maxLogEntries, int storeItEveryNElement = 100)
         {
@@ -37,7 +38,7 @@ namespace Norrelix.Log.Producer.Common
                 while (true)
                 {
                     Thread.Sleep(5000);
-                    if(_deayedWriter.IsCanceled)
+                    if(_cts.IsCancellationRequested)
                         return;
                     lock (_writeLock)
                     {
@@ -52,13 +53,7 @@ namespace Norrelix.Log.Producer.Common
 
         public void Stop()
         {
-            try
-            {
-                _deayedWriter.Dispose();
-            }
-            catch
-            {
-            }
+            _cts.Cancel();
         }
 
         private Task _deayedWriter;
@@ -68,15 +63,18 @@ namespace Norrelix.Log.Producer.Common
 
         public LogData[] GetLogEntries(DateTime startTime, DateTime? endTime)
         {
-            if (endTime.HasValue)
+            lock (_writeLock)
+            {
+                if (endTime.HasValue)
+                    return
+                        Data
+                            .Where(d => d.TimeStamp >= startTime && d.TimeStamp <= endTime)
+                            .ToArray();
                 return
                     Data
-                        .Where(d => d.TimeStamp >= startTime && d.TimeStamp <= endTime)
+                        .Where(d => d.TimeStamp >= startTime)
                         .ToArray();
-            return
-                Data
-                    .Where(d => d.TimeStamp >= startTime)
-                    .ToArray();
+            }
         }
 
        
@@ -88,15 +86,15 @@ namespace Norrelix.Log.Producer.Common
                 _autoEvent.WaitOne();
 
 
-            _counter++;
-            _needWrite = true;
-            while (Data.Count >= _maxLogEntries)
-            {
-                Data.Remove(Data.Last());
-            }
-            Data.Insert(0, data);
             lock (_writeLock)
             {
+                _counter++;
+                _needWrite = true;
+                while (Data.Count >= _maxLogEntries)
+                {
+                    Data.Remove(Data.Last());
+                }
+                Data.Insert(0, data);
                 if (_counter >= _storeItEveryNElement)
                     Save();
             }
@@ -118,7 +116,7 @@ namespace Norrelix.Log.Producer.Common
                 }
                 catch
                 {
-                    // ignored
+                    _needWrite = true;
                 }
                 _counter = 0;
             }
