@@ -13,7 +13,7 @@ namespace Norrelix.Log.Producer
         private const int Insertafter = 50;
         private readonly TableBatchOperation _batchOperation;
         private readonly CloudTable _cloudTable;
-        private readonly Task _deayedWriter;
+        private readonly Task _delayedWriter;
         private readonly object _writeLock = new object();
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
 
@@ -27,7 +27,7 @@ namespace Norrelix.Log.Producer
             _cloudTable.CreateIfNotExists();
             _batchOperation = new TableBatchOperation();
 
-            _deayedWriter = new Task(() =>
+            _delayedWriter = new Task(() =>
             {
                 while (true)
                 {
@@ -53,7 +53,7 @@ namespace Norrelix.Log.Producer
                 }
             });
 
-            _deayedWriter.Start();
+            _delayedWriter.Start();
         }
 
         public override LogData[] ReadHistoricalLogData(DateTime startTime, DateTime? endTime)

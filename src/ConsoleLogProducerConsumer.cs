@@ -47,19 +47,19 @@ namespace Norrelix.Log.Producer
             var lines = data.Message.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
             var isFirstLine = true;
-            var consoloseTimeStamp = string.Empty;
+            var timeStampIndent = string.Empty;
 
             foreach (var split in lines)
             {
                 if (isFirstLine)
                 {
                     var lineStart = string.Format("{0:G} ", data.TimeStamp);
-                    consoloseTimeStamp = new string(' ', lineStart.Length);
+                    timeStampIndent = new string(' ', lineStart.Length);
                     isFirstLine = false;
                     Console.WriteLine((lineStart + split).PadRight(Console.WindowWidth - 1));
                 }
                 else
-                    Console.WriteLine((consoloseTimeStamp + split).PadRight(Console.WindowWidth - 1));
+                    Console.WriteLine((timeStampIndent + split).PadRight(Console.WindowWidth - 1));
             }
 
             Console.BackgroundColor = defaultConsoleColorBackground;

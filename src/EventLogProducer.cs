@@ -48,7 +48,7 @@ namespace Norrelix.Log.Producer
 
         public override LogData[] ReadHistoricalLogData(DateTime startTime, DateTime? endTime)
         {
-            var s = new List<LogData>();
+            var entries = new List<LogData>();
 
             foreach (var entry in _eventLog.Entries)
             {
@@ -58,15 +58,15 @@ namespace Norrelix.Log.Producer
                     if (endTime.HasValue)
                     {
                         if (eventLogEntry.TimeGenerated >= startTime && eventLogEntry.TimeGenerated <= endTime.Value)
-                            s.Add(ConvertWindowsLogEntryToLogData(eventLogEntry));
+                            entries.Add(ConvertWindowsLogEntryToLogData(eventLogEntry));
                     }
                     else if (eventLogEntry.TimeGenerated >= startTime)
                     {
-                        s.Add(ConvertWindowsLogEntryToLogData(eventLogEntry));
+                        entries.Add(ConvertWindowsLogEntryToLogData(eventLogEntry));
                     }
                 }
             }
-            return s.ToArray();
+            return entries.ToArray();
         }
 
         private LogData ConvertWindowsLogEntryToLogData(EventLogEntry entry)

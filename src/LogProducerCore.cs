@@ -155,7 +155,7 @@ namespace Norrelix.Log.Producer
             });
         }
 
-        public virtual LogData[] ReadHistoricalLogData(DateTime startTime, DateTime? enDateTime)
+        public virtual LogData[] ReadHistoricalLogData(DateTime startTime, DateTime? endTime)
         {
             return new LogData[0];
         }

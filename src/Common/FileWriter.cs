@@ -33,7 +33,7 @@ namespace Norrelix.Log.Producer.Common
                 Data = new List<LogData>();
             _autoEvent.Set();
             _isInitializing = false;
-            _deayedWriter= new Task(()=>
+            _delayedWriter= new Task(()=>
             {
                 while (true)
                 {
@@ -46,7 +46,7 @@ namespace Norrelix.Log.Producer.Common
                     }
                 }
             } );
-            _deayedWriter.Start();
+            _delayedWriter.Start();
         }
 
         private bool _needWrite;
@@ -56,7 +56,7 @@ namespace Norrelix.Log.Producer.Common
             _cts.Cancel();
         }
 
-        private Task _deayedWriter;
+        private Task _delayedWriter;
 
         private int _counter;
         public List<LogData> Data { get; set; }

@@ -11,9 +11,9 @@ namespace Norrelix.Log.Producer.Controllers
     {
         public void Get(string data, string source)
         {
-            var xx = NorrelixDeserialize.FromJson<Common.LogData>(data);
+            var logData = NorrelixDeserialize.FromJson<Common.LogData>(data);
 
-            Logging.Log.LogMessage(xx.Type, xx.Message, xx.InternalMessage, xx.InternalDataLink, source, xx.Payload);
+            Logging.Log.LogMessage(logData.Type, logData.Message, logData.InternalMessage, logData.InternalDataLink, source, logData.Payload);
         }
 
         public void Post(LogData data)
