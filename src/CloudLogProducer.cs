@@ -77,7 +77,7 @@ namespace Norrelix.Log.Producer
                 {
                     TimeStamp = e.TimeStamp,
                     Message = e.Message,
-                    Type = (LogEntryType)(e.Type),
+                    Type = (LogEntryType)e.Type,
                     InternalDataLink = e.InternalDataLink,
                     InternalMessage = e.InternalMessage,
                     LogSource = e.LogSource,

@@ -71,13 +71,12 @@ namespace Norrelix.Log.Producer
 
         private LogData ConvertWindowsLogEntryToLogData(EventLogEntry entry)
         {
-            var data = new LogData
+            return new LogData
             {
                 TimeStamp = entry.TimeGenerated,
                 Message = entry.Message,
                 Type = (LogEntryType)entry.EntryType,
             };
-            return data;
         }
 
         internal override void WriteLog(LogData data)

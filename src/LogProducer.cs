@@ -23,7 +23,7 @@ namespace Norrelix.Log.Producer
 
         public virtual LogData LogMessage(LogEntryType type, string message, string internalMessage, long? internalDataLink, string source, string jsonObject)
         {
-            if ((int)type > (int)MinLogLevel)
+            if (type > MinLogLevel)
                 return null;
 
             if (AlsoDebugWriteLine)

@@ -11,7 +11,7 @@ namespace Norrelix.Log.Producer.Controllers
     {
         public void Get(string data, string source)
         {
-            var logData = NorrelixDeserialize.FromJson<Common.LogData>(data);
+            var logData = NorrelixDeserialize.FromJson<LogData>(data);
 
             Logging.Log.LogMessage(logData.Type, logData.Message, logData.InternalMessage, logData.InternalDataLink, source, logData.Payload);
         }

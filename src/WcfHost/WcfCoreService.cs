@@ -13,7 +13,7 @@ namespace Norrelix.Log.Producer.WcfHost
     /// <summary>
     /// Contractklasse für den WCFTcpMessageService
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class WcfCoreService : IWcfCoreService
     {
         public LogProducerCore Log => (LogProducerCore)Logging.Log;
