@@ -61,15 +61,15 @@ namespace Norrelix.Log.Producer
             var query = new TableQuery<LogDataTableEntity>().Where(
                 TableQuery.GenerateFilterConditionForDate(
                 "Timestamp",
-                "ge",
+                QueryComparisons.GreaterThanOrEqual,
                 new DateTimeOffset(startTime)));
 
             if (endTime != null)
             {
                 query = new TableQuery<LogDataTableEntity>().Where(
                     TableQuery.CombineFilters(
-                        (TableQuery.GenerateFilterConditionForDate("Timestamp", "ge", new DateTimeOffset(startTime))), "and",
-                        (TableQuery.GenerateFilterConditionForDate("Timestamp", "le", new DateTimeOffset(endTime.Value)))));
+                        TableQuery.GenerateFilterConditionForDate("Timestamp", QueryComparisons.GreaterThanOrEqual, new DateTimeOffset(startTime)), TableOperators.And,
+                        TableQuery.GenerateFilterConditionForDate("Timestamp", QueryComparisons.LessThanOrEqual, new DateTimeOffset(endTime.Value))));
             }
 
             return _cloudTable?.ExecuteQuery(query).Select(
