@@ -1,8 +1,6 @@
 using System;
 using System.ServiceModel;
 using Norrelix.Log.Producer.Common;
-using Norrelix.Log.Producer.WcfHost;
-using LogData = Norrelix.Log.Producer.Common.LogData;
 
 namespace Norrelix.Log.Producer.WcfHost
 {

@@ -4,9 +4,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using Norrelix.Log.Producer.Common;
-using Norrelix.Log.Producer.WcfHost;
-using LogData = Norrelix.Log.Producer.Common.LogData;
-using LogEntryType = Norrelix.Log.Producer.Common.LogEntryType;
 
 namespace Norrelix.Log.Producer.WcfHost
 {
