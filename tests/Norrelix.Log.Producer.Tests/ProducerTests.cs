@@ -98,7 +98,8 @@ namespace Norrelix.Log.Producer.Tests
 
             foreach (var message in new[] { "hello one", "hello two" })
             {
-                var line = output.Split('\n').Single(l => l.Contains(message + " "));
+                // Mono's console driver may ask for the cursor position (ESC [6n) between any two writes
+                var line = output.Split('\n').Single(l => l.Contains(message + " ")).Replace("\u001b[6n", "");
                 Assert.Contains("\u001b[44m\u001b[37m", line);
                 var text = Regex.Replace(line, @"\u001b(\[[0-9;?]*[A-Za-z]|[=>])", "").TrimEnd('\r');
                 Assert.Matches(@"^\d.* " + message + " +$", text);
